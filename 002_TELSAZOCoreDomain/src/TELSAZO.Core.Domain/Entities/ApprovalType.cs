@@ -1,0 +1,9 @@
+namespace TELSAZO.Core.Domain.Entities;
+
+public class ApprovalType
+{
+    public int Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public int SortOrder { get; set; }
+    public bool IsActive { get; set; } = true;
+}
