@@ -1,0 +1,6 @@
+namespace TELSAZO.Core.Domain.Entities;
+
+public class SegmentationTag
+{
+    public int Id { get; set; }
+}
