@@ -6,7 +6,6 @@ using Rhino.DocObjects.Tables;
 using Rhino.FileIO;
 using Rhino.Geometry;
 using System;
-using DocumentUpdate = TELSAZO.Common.RhinoTables.Internal.Rendering.DocumentUpdate;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -126,7 +125,8 @@ public sealed class RhinoTableRuntimeContext
         TableDescription, // table description
         CardTextTitle,
         CardTextLabel,
-        CardTextValue
+        CardTextValue,
+        Unset
     }
     public RhinoTableRuntimeContext(
         RhinoDoc rhinoDoc,

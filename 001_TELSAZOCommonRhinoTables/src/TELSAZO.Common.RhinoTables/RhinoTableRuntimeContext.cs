@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Intrinsics.Arm;
 using System.Text;
-using static Rhino.Render.RenderMaterial;
 
 namespace TELSAZO.Common.RhinoTables;
 

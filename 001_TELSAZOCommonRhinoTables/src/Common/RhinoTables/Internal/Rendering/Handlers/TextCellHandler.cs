@@ -1,3 +1,4 @@
+using Specifications = TELSAZO.Common.RhinoTables;
 #region Using Directives
 
 using Rhino.Geometry;
