@@ -352,6 +352,7 @@ public static class CardTemplate
                         Width = ts.Width,
                         Height = ts.Height,
                         CornerRadius = ts.CornerRadius,
+                        NotchedCorners = ts.NotchedCorners,
                         Image = rawValue as ImageRef
                     });
                     break;
