@@ -34,18 +34,23 @@ var banner = new BannerWithOverlay(new BannerOptions
 banner.LicenseTextChanged += (_, _) => Console.WriteLine("LicenseTextChanged raised");
 banner.Size = new Size(600, 80);
 var strip = banner.Children.OfType<Panel>().Single(p => p.Content is TableLayout);
+var syncing = new BannerMessage { Text = "Library is syncing" };
+var expiring = new BannerMessage { Text = "Licence expires soon", Background = Colors.DarkGray };
 void PrintBanner()
 {
     foreach (var link in banner.Children.OfType<LinkButton>())
         Console.WriteLine($"  link \"{link.Text}\" at ({link.Location.X}, {link.Location.Y}), {link.Width} px wide, visible {link.Visible}");
 }
-void PrintStrip(string after) => Console.WriteLine($"  after {after}: message strip {(strip.Visible ? $"shown in {strip.BackgroundColor}" : "hidden")}");
+// The strip takes the colours of the message it shows.
+void PrintStrip(string after) => Console.WriteLine($"  after {after}: message strip "
+    + (strip.Visible ? $"shows '{new[] { syncing, expiring }.Single(m => m.Background == strip.BackgroundColor).Text}'" : "hidden"));
 PrintBanner();
-banner.AddMessage("Library is syncing");
+banner.AddMessage(syncing);
 PrintStrip("adding 'Library is syncing'");
-banner.AddMessage(new BannerMessage { Text = "Licence expires soon", Background = Colors.DarkGray });
+banner.AddMessage(expiring);
+PrintStrip("adding 'Licence expires soon'");
 banner.RemoveMessage("Library is syncing");
-PrintStrip("adding 'Licence expires soon' and removing 'Library is syncing'");
+PrintStrip("removing 'Library is syncing'");
 banner.ClearMessages();
 PrintStrip("clearing");
 banner.SetLicenseLinkText("Licence: trial");
