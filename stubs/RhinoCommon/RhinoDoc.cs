@@ -26,7 +26,7 @@ public sealed class RhinoDoc
     }
 
     /// <summary>The File3dm that holds the document's tables.</summary>
-    public File3dm Archive { get; }
+    internal File3dm Archive { get; }
 
     public UnitSystem ModelUnitSystem
     {

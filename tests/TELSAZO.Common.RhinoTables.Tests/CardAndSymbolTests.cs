@@ -99,8 +99,11 @@ internal static class Blocks
 
 public class CardTemplateTests
 {
-    /// <param name="readFromDisk">Rhino3dm does not always keep a text's justification through a write and a read.</param>
-    private static void AssertPlantCard(CardDefinition card, bool readFromDisk = false)
+    /// <param name="justificationKept">
+    /// Rhino3dm keeps a text's justification while the file whose dimension style it names is alive: not
+    /// always through a write and a read, nor once the scratch file that made the text is gone.
+    /// </param>
+    private static void AssertPlantCard(CardDefinition card, bool justificationKept = true)
     {
         Assert.Equal("Plant", card.TemplateName);
         Assert.Equal((60.0, 40.0), (card.Size.Width, card.Size.Height));
@@ -113,7 +116,7 @@ public class CardTemplateTests
             (name.FontRole, name.GraphicRole, name.HorizontalAlignment, name.VerticalAlignment));
         Assert.Equal((4.0, true, 20.0, 2), (name.TextHeight, name.AllowWrap, name.WrapWidth, name.MaxLines));
         var note = Assert.IsType<TextSlot>(card.Slots.Single(s => s.Id == "note"));
-        if (!readFromDisk)
+        if (justificationKept)
             Assert.Equal((CellHorizontalAlignment.Center, CellVerticalAlignment.Bottom, false, 2.0), (note.HorizontalAlignment, note.VerticalAlignment, note.AllowWrap, note.TextHeight));
         Assert.Equal("pot-sizes", Assert.IsType<SubTableSlot>(card.Slots.Single(s => s.Id == "sizes")).TableRef);
         Assert.Equal(3, card.StaticGeometry.Count);
@@ -128,8 +131,8 @@ public class CardTemplateTests
     public void ParsesTheSameCardFromABlockAFileByNameAndByIdAndADiskFile()
     {
         var doc = Blocks.DocumentWithBlocks(out var block, out _);
-        AssertPlantCard(CardTemplate.Parse(block, doc, UnitSystem.Millimeters));
-        AssertPlantCard(CardTemplate.Parse(doc, block.Id, UnitSystem.Millimeters));
+        AssertPlantCard(CardTemplate.Parse(block, doc, UnitSystem.Millimeters), justificationKept: false);
+        AssertPlantCard(CardTemplate.Parse(doc, block.Id, UnitSystem.Millimeters), justificationKept: false);
 
         var file = Blocks.FileWithBlocks();
         AssertPlantCard(CardTemplate.Parse(file, "Plant", UnitSystem.Millimeters));
@@ -142,8 +145,8 @@ public class CardTemplateTests
         try
         {
             Assert.True(file.Write(path, 8));
-            AssertPlantCard(CardTemplate.ParseFromFile(path, "Plant", UnitSystem.Millimeters), readFromDisk: true);
-            AssertPlantCard(CardTemplate.ParseFromFile(path, id, UnitSystem.Millimeters), readFromDisk: true);
+            AssertPlantCard(CardTemplate.ParseFromFile(path, "Plant", UnitSystem.Millimeters), justificationKept: false);
+            AssertPlantCard(CardTemplate.ParseFromFile(path, id, UnitSystem.Millimeters), justificationKept: false);
         }
         finally { File.Delete(path); }
 

@@ -11,7 +11,8 @@ public sealed class LayerTable
 
     public int Count => _archive.AllLayers.Count;
     public Layer this[int index] => _archive.AllLayers.FindIndex(index);
-    public int CurrentLayerIndex { get; set; }
+    /// <summary>The first layer, "Default", is the current one.</summary>
+    public int CurrentLayerIndex => 0;
 
     public int Add(Layer layer)
     {
