@@ -73,15 +73,7 @@ var placer = new RhinoTableGridPlacer(Plane.WorldXY) { Columns = 2, ColumnGutter
 for (int i = 0; i < 2; i++)
 {
     var result = RhinoTable.Render(Spec(placer.NextCardOrigin()), rows, context);
-    Console.WriteLine($"Table {i + 1}: {result.Geometry.Count} items, bounds {Box(result.Bounds)}, warnings: {(result.Warnings.Count == 0 ? "none" : string.Join("; ", result.Warnings))}");
-    for (int j = 0; j < result.Geometry.Count; j++)
-    {
-        var geometry = result.Geometry[j];
-        string where = geometry is TextEntity text
-            ? $"Text \"{text.PlainText}\" at ({text.Plane.Origin.X:0.##}, {text.Plane.Origin.Y:0.##})"
-            : $"{geometry.ObjectType} {Box(geometry.GetBoundingBox(true))}";
-        Console.WriteLine($"  {doc.Layers[result.Attributes[j].LayerIndex].FullPath,-34} {where}");
-    }
+    Print($"Table {i + 1}", result);
     placer.Place(result);
 }
 placer.FlushRow();
@@ -121,18 +113,25 @@ var mixedRows = new List<TableRow>
         new SymbolCell { Symbol = tree, DrawBorder = true, HorizontalAlignment = CellHorizontalAlignment.Center } } },
     new() { Cells = { new ImageCell { ImageRef = new ImageRef { OwnerType = "Plant", OwnerId = 2, Role = "photo" } } } },
 };
-var rendered = RhinoTable.Render(mixed, mixedRows, context);
-Console.WriteLine($"Image, card and symbol table: {rendered.Geometry.Count} items, bounds {Box(rendered.Bounds)}");
-for (int j = 0; j < rendered.Geometry.Count; j++)
+Print("Image, card and symbol table", RhinoTable.Render(mixed, mixedRows, context));
+Console.WriteLine("Context warnings: " + string.Join("; ", context.Warnings));
+
+void Print(string title, RhinoTableRenderResult result)
 {
-    var geometry = rendered.Geometry[j];
-    var attributes = rendered.Attributes[j];
-    string extra = geometry is Brep brep
-        ? $", area {AreaMassProperties.Compute(brep)?.Area:0.##}, material \"{doc.Materials[attributes.MaterialIndex].Name}\" textured {Path.GetFileName(doc.Materials[attributes.MaterialIndex].GetBitmapTexture()?.FileName)}"
-        : geometry is TextEntity text ? $" \"{text.PlainText}\" at ({text.Plane.Origin.X:0.##}, {text.Plane.Origin.Y:0.##})" : "";
-    Console.WriteLine($"  {doc.Layers[attributes.LayerIndex].FullPath,-34} {geometry.ObjectType} {Box(geometry.GetBoundingBox(true))}{extra}");
+    Console.WriteLine($"{title}: {result.Geometry.Count} items, bounds {Box(result.Bounds)}, warnings: {(result.Warnings.Count == 0 ? "none" : string.Join("; ", result.Warnings))}");
+    for (int j = 0; j < result.Geometry.Count; j++)
+    {
+        var (geometry, attributes) = (result.Geometry[j], result.Attributes[j]);
+        string what = geometry switch
+        {
+            TextEntity text => $"Text \"{text.PlainText}\" at ({text.Plane.Origin.X:0.##}, {text.Plane.Origin.Y:0.##})",
+            Brep brep => $"Brep {Box(brep.GetBoundingBox(true))}, area {AreaMassProperties.Compute(brep)?.Area:0.##}, material \"{doc.Materials[attributes.MaterialIndex].Name}\""
+                         + $" textured with {Path.GetFileName(doc.Materials[attributes.MaterialIndex].GetBitmapTexture()?.FileName)}",
+            _ => $"{geometry.ObjectType} {Box(geometry.GetBoundingBox(true))}",
+        };
+        Console.WriteLine($"  {doc.Layers[attributes.LayerIndex].FullPath,-34} {what}");
+    }
 }
-Console.WriteLine("Warnings: " + string.Join("; ", context.Warnings));
 
 static string Box(BoundingBox b) => b.IsValid ? $"({b.Min.X:0.##}, {b.Min.Y:0.##}) to ({b.Max.X:0.##}, {b.Max.Y:0.##})" : "empty";
 
