@@ -83,6 +83,11 @@ public class ImageCellTests
         Assert.NotEqual(images[0].Attributes.MaterialIndex, images[2].Attributes.MaterialIndex);
         Assert.Equal(2, Directory.GetFiles(Path.Combine(f.RootFolder, "images")).Length);
         Assert.Equal(2, f.Context.ImageMaterialIndexByHash.Count);
+
+        using var noWorkspace = new TableFixture(withWorkspace: false);
+        var image = RenderImage(noWorkspace, new ImageCell { ImageRef = noWorkspace.AddImage("t", 30, 31) })[0];
+        Assert.Equal(Path.Combine(Path.GetTempPath(), "TELSAZO_RhinoTables", "Images", "hash30x31t.png"),
+            noWorkspace.Doc.Materials[image.Attributes.MaterialIndex].GetBitmapTexture().FileName);
     }
 
     [Fact]

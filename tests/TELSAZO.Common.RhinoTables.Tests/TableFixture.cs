@@ -13,14 +13,14 @@ public sealed class TableFixture : IImageAssetResolver, IRhinoTableAssetWorkspac
 {
     private readonly Dictionary<string, ImageAssetPayload> _images = new();
 
-    public TableFixture(File3dm? template = null, IRhinoTableAttributesOverrideProvider? overrides = null, bool withImages = true)
+    public TableFixture(File3dm? template = null, IRhinoTableAttributesOverrideProvider? overrides = null, bool withImages = true, bool withWorkspace = true)
     {
         Template = template ?? new File3dm();
         var styles = new Dictionary<TextRole, DimensionStyle>();
         foreach (var role in Enum.GetValues<TextRole>().Where(r => r != TextRole.Unset))
             styles[role] = Doc.DimStyles[Doc.DimStyles.Add(role.ToString())];
         Context = new RhinoTableRuntimeContext(Doc, Template, styles, UnitSystem.Millimeters, 1.0, 2.5,
-            new DefaultGraphicStyleResolver(Template), withImages ? this : null!, withImages ? this : null!,
+            new DefaultGraphicStyleResolver(Template), withImages ? this : null!, withImages && withWorkspace ? this : null!,
             new RhinoTableDebugOptions(), overrides);
     }
 

@@ -67,9 +67,12 @@ public class TelsazoMessageBoxTests
     }
 }
 
+/// <summary>Signed out with no account configured, from construction until disposal.</summary>
 public sealed class SignedOut : IDisposable
 {
-    public SignedOut()
+    public SignedOut() => Reset();
+
+    private static void Reset()
     {
         AuthContext.LogoutAsync().Wait();
         Environment.SetEnvironmentVariable("TELSAZO_AUTH_NAME", null);
@@ -83,7 +86,7 @@ public sealed class SignedOut : IDisposable
         AuthContext.LoginAsync().Wait();
     }
 
-    public void Dispose() => new SignedOut();
+    public void Dispose() => Reset();
 }
 
 public class AuthContextMenuTests
