@@ -12,7 +12,6 @@ public class RhinoObject
     internal static RhinoObject From(File3dmObject obj)
         => obj.Geometry is InstanceReferenceGeometry ? new InstanceObject(obj) : new RhinoObject(obj);
 
-    public Guid Id => _object.Id;
     public GeometryBase Geometry => _object.Geometry;
     public ObjectAttributes Attributes => _object.Attributes;
 }
@@ -37,7 +36,6 @@ public sealed class InstanceDefinition
 
     public string Name => _definition.Name;
     public Guid Id => _definition.Id;
-    public int Index => _definition.Index;
 
     /// <summary>The objects that make up the block.</summary>
     public RhinoObject[] GetObjects()

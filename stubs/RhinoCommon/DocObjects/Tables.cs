@@ -132,7 +132,6 @@ public sealed class InstanceDefinitionTable
     private readonly RhinoDoc _doc;
     internal InstanceDefinitionTable(RhinoDoc doc) => _doc = doc;
 
-    public int Count => _doc.Archive.AllInstanceDefinitions.Count;
     public InstanceDefinition this[int index] => new(_doc, _doc.Archive.InstanceDefinitions[index]);
 
     public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry, IEnumerable<ObjectAttributes> attributes)
