@@ -231,8 +231,9 @@ public class SymbolTemplateTests
     {
         var doc = Blocks.DocumentWithBlocks(out _, out var tree);
         var fromDoc = SymbolTemplate.Parse(tree, doc, UnitSystem.Millimeters);
-        // From the document the box holds every object of the block; from a file, only what is shown.
-        Assert.Equal(("Tree", 50.0, 3), (fromDoc.Name, fromDoc.Size.Width, fromDoc.Geometry.Count));
+        // The box holds only what is shown: the line on the hidden layer is left out.
+        Assert.Equal(("Tree", 10.0, 3), (fromDoc.Name, fromDoc.Size.Width, fromDoc.Geometry.Count));
+        Assert.Equal(new BoundingBox(0, 0, 0, 10, 10, 0), fromDoc.Geometry[0].Geometry.GetBoundingBox(true));
 
         var file = Blocks.FileWithBlocks();
         var fromFile = SymbolTemplate.Parse(file, "Tree", UnitSystem.Millimeters);

@@ -64,6 +64,13 @@ public class ImageCellTests
         Assert.Equal(new[] { 7.0, -20, 25, -2 }, Corners(rect[1].Geometry));
         Assert.All(new[] { circle[1], rect[1] }, b => Assert.Equal(("TELSAZO::Tables::Border", System.Drawing.Color.Black.ToArgb()), (f.LayerOf(b.Attributes), b.Attributes.ObjectColor.ToArgb())));
         Assert.Single(rounded);
+
+        // Cover crops a wide image to its 30 x 20 box: the corners and the frame border follow the box.
+        var wide = f.AddImage("wide", 300, 100);
+        var coverRounded = RenderImage(f, new ImageCell { ImageRef = wide, Fit = ImageCell.ImageFit.Cover, CornerRadius = 4 });
+        var coverRect = RenderImage(f, new ImageCell { ImageRef = wide, Fit = ImageCell.ImageFit.Cover, Frame = ImageCell.FrameShape.Rect, FrameThickness = 0.3 });
+        Assert.Equal((30 - 2 * Tol) * side - (4 - Math.PI) * r * r, Area(coverRounded[0].Geometry), 1);
+        Assert.Equal(new[] { 1.0, -21, 31, -1 }, Corners(coverRect[1].Geometry));
     }
 
     [Fact]

@@ -176,7 +176,7 @@ public class LineSymbolCellTests
         items.ForEach(i => box.Union(Box(i.Geometry)));
         // The cell's centre: 10 across, 1 + 2 down.
         Assert.Equal(new[] { 10 + x0, -3 + y0, 10 + x1, -3 + y1 }, new[] { box.Min.X, box.Min.Y, box.Max.X, box.Max.Y }.Select(v => Math.Round(v, 6)));
-        Assert.All(items, i => Assert.Equal(0.35, i.Attributes.PlotWeight));
+        Assert.All(items, i => Assert.Equal((0.35, ObjectPlotWeightSource.PlotWeightFromObject), (i.Attributes.PlotWeight, i.Attributes.PlotWeightSource)));
     }
 
     [Fact]
@@ -269,14 +269,18 @@ public class SpecAndUnitTests
     [Fact]
     public void ConvertUnitsConvertsLengthsAndKeepsTheRest()
     {
-        var spec = Spec(new TableColumn { ColumnKey = "a", DeclaredWidth = 100, MinWidth = 20 });
+        var spec = Spec(new TableColumn { ColumnKey = "a", DeclaredWidth = 100, MinWidth = 20, HeaderTextOverride = "A", ShowHeaderCell = false, IsVirtual = true });
         spec.MinTableWidth = 1000;
         spec.ModelScale = 50;
+        spec.ForceUpperCase = true;
+        spec.Timestamp = spec.LastUpdated = new DateTime(2020, 1, 2);
         Assert.Same(spec, spec.ConvertUnits(UnitSystem.Millimeters));
 
         var metres = spec.ConvertUnits(UnitSystem.Meters);
         Assert.Equal((UnitSystem.Meters, 1.0, 0.001, 50.0), (metres.Units, metres.MinTableWidth, metres.CellPadding.Left, metres.ModelScale));
         Assert.Equal((0.1, 0.02), (metres.TableColumns[0].DeclaredWidth, metres.TableColumns[0].MinWidth));
+        Assert.Equal(("A", false, true), (metres.TableColumns[0].HeaderTextOverride, metres.TableColumns[0].ShowHeaderCell, metres.TableColumns[0].IsVirtual));
+        Assert.Equal((true, spec.Timestamp, spec.LastUpdated), (metres.ForceUpperCase, metres.Timestamp, metres.LastUpdated));
         Assert.Equal(2.54, UnitHelpers.ConvertLength(1, UnitSystem.Inches, UnitSystem.Centimeters), 9);
         Assert.Equal(25.4, UnitHelpers.PointsToUnits(72, UnitSystem.Millimeters), 9);
         Assert.Equal(0, UnitHelpers.PointsToUnits(-1, UnitSystem.Millimeters));

@@ -134,6 +134,9 @@ public class RhinoTableSpec
             UnderlineStyle = this.UnderlineStyle,
             IncludeTitle = this.IncludeTitle,
             IncludeDescription = this.IncludeDescription,
+            ForceUpperCase = this.ForceUpperCase,
+            Timestamp = this.Timestamp,
+            LastUpdated = this.LastUpdated,
         };
 
         return converted;
@@ -155,7 +158,10 @@ public class RhinoTableSpec
         {
             ColumnKey = col.ColumnKey,
             DefaultHeaderText = col.DefaultHeaderText,
+            HeaderTextOverride = col.HeaderTextOverride,
             IsVisible = col.IsVisible,
+            ShowHeaderCell = col.ShowHeaderCell,
+            IsVirtual = col.IsVirtual,
             WidthMode = col.WidthMode,
             DeclaredWidth = UnitHelpers.ConvertLength(col.DeclaredWidth, from, to),
             MinWidth = UnitHelpers.ConvertLength(col.MinWidth, from, to),

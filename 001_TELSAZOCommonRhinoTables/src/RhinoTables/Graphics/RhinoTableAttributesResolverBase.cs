@@ -122,7 +122,7 @@ namespace TELSAZO.Common.RhinoTables.Graphics
 
         private int GetOrResolveLayerIndex(RhinoTableGraphicRole role)
         {
-            if (_layerIndexByRole.TryGetValue(role, out var cached))
+            if (_layerIndexByRole.TryGetValue(role, out var cached) && Doc.Layers[cached] is { IsDeleted: false })
                 return cached;
 
             var desiredPath = BuildLayerPath(role);
@@ -173,7 +173,7 @@ namespace TELSAZO.Common.RhinoTables.Graphics
                 for (var i = 0; i < doc.Layers.Count; i++)
                 {
                     var layer = doc.Layers[i];
-                    if (layer is null) continue;
+                    if (layer is null || layer.IsDeleted) continue;
                     if (layer.ParentLayerId != parentId) continue;
 
                     if (string.Equals(layer.Name, name, StringComparison.OrdinalIgnoreCase))
@@ -228,7 +228,7 @@ namespace TELSAZO.Common.RhinoTables.Graphics
                 for (int j = 0; j < doc.Layers.Count; j++)
                 {
                     var layer = doc.Layers[j];
-                    if (layer == null)
+                    if (layer == null || layer.IsDeleted)
                         continue;
 
                     if (layer.ParentLayerId != parentId)

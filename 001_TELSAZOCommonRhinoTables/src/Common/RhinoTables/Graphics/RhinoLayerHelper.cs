@@ -43,7 +43,7 @@ public static class RhinoLayerHelper
             for (var j = 0; j < table.Count; j++)
             {
                 var layer = table[j];
-                if (layer == null) continue;
+                if (layer == null || layer.IsDeleted) continue;
                 if (layer.ParentLayerId != parentId) continue;
                 if (!string.Equals(layer.Name, segment, StringComparison.OrdinalIgnoreCase)) continue;
                 found = layer.Index;

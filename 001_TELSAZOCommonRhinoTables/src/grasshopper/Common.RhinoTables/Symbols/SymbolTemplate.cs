@@ -148,6 +148,10 @@ namespace TELSAZO.Common.RhinoTables.Symbols
             foreach (var instObj in idef.GetObjects())
             {
                 if (instObj == null || instObj.Geometry == null) continue;
+                // Only what Parse emits counts toward the box.
+                if (instObj is InstanceObject || !instObj.Attributes.Visible) continue;
+                var idefLayer = doc.Layers.FindIndex(instObj.Attributes.LayerIndex);
+                if (idefLayer != null && (!idefLayer.IsVisible || idefLayer.IsLocked)) continue;
                 bbox.Union(instObj.Geometry.GetBoundingBox(accurate: true));
             }
             return bbox;

@@ -179,6 +179,16 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 						s(contentW, ctxPW),
 						s(contentH, ctxPW),
 						doc.ModelAbsoluteTolerance);
+
+					// From here on the image is the cropped box: frame shapes and the frame border follow it.
+					xMin = cx - wModel * 0.5;
+					xMax = cx + wModel * 0.5;
+					yMin = cy - hModel * 0.5;
+					yMax = cy + hModel * 0.5;
+					fitted = new Size2d { Width = wModel, Height = hModel };
+					pfPlane = new Plane(pw(cx - contentW * 0.5, cy + contentH * 0.5, ctxPW), pfPlaneX, pfPlaneY);
+					pfWModel = s(contentW, ctxPW);
+					pfHModel = s(contentH, ctxPW);
 				}
 			}
 

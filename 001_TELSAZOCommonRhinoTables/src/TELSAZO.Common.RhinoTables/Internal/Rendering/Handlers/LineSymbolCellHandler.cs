@@ -27,7 +27,7 @@ internal sealed class LineSymbolCellHandler : ITableCellHandler
             if (li >= 0) atts.LayerIndex = li;
         }
 
-        if (lsc.LineWeightMm.HasValue) atts.PlotWeight = lsc.LineWeightMm.Value;
+        if (lsc.LineWeightMm.HasValue) { atts.PlotWeight = lsc.LineWeightMm.Value; atts.PlotWeightSource = ObjectPlotWeightSource.PlotWeightFromObject; }
 
         var bounds = lsc.ContentBounds;
         var w = bounds.X.Length;

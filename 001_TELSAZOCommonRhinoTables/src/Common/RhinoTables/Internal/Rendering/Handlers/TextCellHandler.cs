@@ -132,7 +132,7 @@ internal class TextCellHandler : ITableCellHandler
 
         if (allowWrap && tc.MaxLines > 0)
         {
-            double lineH = GetLineHeight(layout, style, role);
+            double lineH = GetLineHeight(layout, style, role, tc.AuthoredTextHeight);
             textContent = ApplyMaxLines(textContent, tc.MaxLines, mkPlane, style, formatWidth, layout, role, tc.AuthoredTextHeight, lineH);
         }
 
@@ -225,7 +225,7 @@ internal class TextCellHandler : ITableCellHandler
 
         if (allowWrap && tc.MaxLines > 0)
         {
-            double lineH = GetLineHeight(layout, style, role);
+            double lineH = GetLineHeight(layout, style, role, tc.AuthoredTextHeight);
             renderString = ApplyMaxLines(renderString, tc.MaxLines, p, style, formatWidth, layout, role, tc.AuthoredTextHeight, lineH);
         }
 
@@ -278,9 +278,10 @@ internal class TextCellHandler : ITableCellHandler
         _ => TextJustification.TopLeft
     };
 
-    private static double GetLineHeight(RhinoTableLayout layout, Rhino.DocObjects.DimensionStyle style, RhinoTableRuntimeContext.TableTextRole role)
+    private static double GetLineHeight(RhinoTableLayout layout, Rhino.DocObjects.DimensionStyle style, RhinoTableRuntimeContext.TableTextRole role, double authoredTextHeight = 0)
     {
-        if (layout.RoleLineHeightCache.TryGetValue(role, out var cachedV)) return cachedV;
+        // The cache holds each role's own line height; an authored text height is measured apart.
+        if (authoredTextHeight <= 0 && layout.RoleLineHeightCache.TryGetValue(role, out var cachedV)) return cachedV;
 
         // Always use a tall single-line sample ("Ag") to establish a baseline line height.
         // This prevents empty cells or short text from collapsing the row height.
@@ -291,12 +292,12 @@ internal class TextCellHandler : ITableCellHandler
             true,
             no_wrap_width,
             0);
-        ApplyModelScaleOverride(te, style, layout.ModelScale, layout, role);
+        ApplyModelScaleOverride(te, style, layout.ModelScale, layout, role, authoredTextHeight);
         te.WrapText();
         var bbox = te.GetBoundingBox(true);
         var height = Math.Max(1e-6, bbox.Max.Y - bbox.Min.Y);
 
-        layout.RoleLineHeightCache[role] = height;
+        if (authoredTextHeight <= 0) layout.RoleLineHeightCache[role] = height;
         return height;
     }
 
