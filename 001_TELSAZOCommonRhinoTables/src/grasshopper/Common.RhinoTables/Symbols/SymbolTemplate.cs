@@ -23,7 +23,7 @@ namespace TELSAZO.Common.RhinoTables.Symbols
             if (idef == null) throw new ArgumentNullException(nameof(idef));
             if (doc == null)  throw new ArgumentNullException(nameof(doc));
 
-            var symbolBox = BoundingBoxOfIdef(idef, doc);
+            var symbolBox = BoundingBox.Empty;
             var rawGeometry = new List<(GeometryBase geom, ObjectAttributes attrs)>();
 
             foreach (var instObj in idef.GetObjects())
@@ -35,6 +35,7 @@ namespace TELSAZO.Common.RhinoTables.Symbols
                 var idefLayer = doc.Layers.FindIndex(instObj.Attributes.LayerIndex);
                 if (idefLayer != null && (!idefLayer.IsVisible || idefLayer.IsLocked)) continue;
 
+                symbolBox.Union(instObj.Geometry.GetBoundingBox(accurate: true));
                 rawGeometry.Add((instObj.Geometry.Duplicate(), instObj.Attributes.Duplicate()));
             }
 
@@ -140,21 +141,6 @@ namespace TELSAZO.Common.RhinoTables.Symbols
             }
 
             return result;
-        }
-
-        private static BoundingBox BoundingBoxOfIdef(InstanceDefinition idef, RhinoDoc doc)
-        {
-            var bbox = BoundingBox.Empty;
-            foreach (var instObj in idef.GetObjects())
-            {
-                if (instObj == null || instObj.Geometry == null) continue;
-                // Only what Parse emits counts toward the box.
-                if (instObj is InstanceObject || !instObj.Attributes.Visible) continue;
-                var idefLayer = doc.Layers.FindIndex(instObj.Attributes.LayerIndex);
-                if (idefLayer != null && (!idefLayer.IsVisible || idefLayer.IsLocked)) continue;
-                bbox.Union(instObj.Geometry.GetBoundingBox(accurate: true));
-            }
-            return bbox;
         }
     }
 }
