@@ -2,6 +2,12 @@ using Rhino.DocObjects;
 
 namespace TELSAZO.Common.RhinoTables.Graphics;
 
+/// <summary>Resolves a hatch style key to a pattern, layer and transform in a document.</summary>
+public interface IGraphicStyleResolver
+{
+    ResolvedHatchStyle? ResolveHatchStyle(string? styleKey, Rhino.RhinoDoc doc);
+}
+
 public sealed class HatchStyleSpec
 {
     public string StyleKey { get; set; } = "";

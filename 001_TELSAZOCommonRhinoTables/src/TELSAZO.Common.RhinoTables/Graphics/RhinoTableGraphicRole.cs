@@ -21,9 +21,3 @@ public enum RhinoTableGraphicRole
     DebugCellBounds,
     DebugContentBounds,
 }
-
-/// <summary>Resolves a hatch style key to a pattern, layer and transform in a document.</summary>
-public interface IGraphicStyleResolver
-{
-    ResolvedHatchStyle? ResolveHatchStyle(string? styleKey, Rhino.RhinoDoc doc);
-}
