@@ -1,4 +1,3 @@
-using Specifications = TELSAZO.Common.RhinoTables;
 #region Using Directives
 
 using Rhino.Geometry;
@@ -108,20 +107,19 @@ internal class TextCellHandler : ITableCellHandler
 
         double wrapW;
         if (tc.WrapWidth > 0) wrapW = tc.WrapWidth;
-        else if (layout.IsMeasuringAutoWidths && tc.Column?.WidthMode == ColumnWidthMode.Auto) wrapW = 1e9;
+        else if (layout.IsMeasuringAutoWidths && tc.Column?.WidthMode == ColumnWidthMode.Auto) wrapW = no_wrap_width;
         else wrapW = Math.Max((tc.Column?.CalculatedWidth > 0 ? tc.Column.CalculatedWidth : 100.0) - (tc.Padding.Left + tc.Padding.Right), 1.0);
 
-        _ = layout.EffectiveScale;
         var mkPlane = new Plane(Point3d.Origin, layout.Plane.XAxis, layout.Plane.YAxis);
         // Auto-width columns are measured without wrapping while the auto widths are being computed.
         double mkWidth = tc.WrapWidth <= 0 && layout.IsMeasuringAutoWidths && tc.Column?.WidthMode == ColumnWidthMode.Auto
-            ? 1e9
+            ? no_wrap_width
             : Math.Max(1.0, wrapW);
 
         double formatWidth = mkWidth;
 
         bool allowWrap = tc.AllowWrap || tc.WrapWidth > 0;
-        if (!allowWrap) formatWidth = 1e9;
+        if (!allowWrap) formatWidth = no_wrap_width;
 
         var hAlign = ResolveHorizontalAlignment(tc);
         var vAlign = ResolveVerticalAlignment(tc);
@@ -168,13 +166,7 @@ internal class TextCellHandler : ITableCellHandler
         var graphicRole = MapTextRole(role);
         var baseAttrs = attrsResolver.Create(graphicRole);
 
-        _ = layout.Plane.XAxis;
-        _ = -layout.Plane.YAxis;
-
-        _ = tc.CalculatedSize;
-
         var contentW = Math.Max(tc.ContentBounds.X.Length, 0.01);
-        _ = Math.Max(tc.ContentBounds.Y.Length, 0.01);
 
         var relOriginOffset = tc.ContentBounds.X.Min - tc.Bounds.X.Min;
         var relOriginYDist = tc.ContentBounds.Y.Min - tc.Bounds.Y.Min;
@@ -218,7 +210,7 @@ internal class TextCellHandler : ITableCellHandler
 
         double formatWidth = tc.WrapWidth > 0 ? tc.WrapWidth : contentW;
         bool allowWrap = tc.AllowWrap || tc.WrapWidth > 0;
-        if (!allowWrap) formatWidth = 1e9;
+        if (!allowWrap) formatWidth = no_wrap_width;
 
         string renderString = tc.Text ?? string.Empty;
         if (string.IsNullOrEmpty(renderString)) renderString = " ";
@@ -304,10 +296,10 @@ internal class TextCellHandler : ITableCellHandler
     /// <summary>
     /// Gives the text entity its own copy of <paramref name="baseStyle"/> carrying the annotation scale of
     /// <see cref="RhinoTableRuntimeContext.AnnotationScale"/> and the text height and font of the role's
-    /// <see cref="Specifications.TextStyleSpec"/> from <see cref="RhinoTableRuntimeContext.RoleStyleSpecs"/>.
+    /// <see cref="TextStyleSpec"/> from <see cref="RhinoTableRuntimeContext.RoleStyleSpecs"/>.
     /// <para>
-    /// An authored cell height takes precedence, then <see cref="Specifications.TextStyleSpec.TextHeight"/>, then
-    /// <see cref="Specifications.TextStyleSpec.HeightMultiplier"/> applied to <see cref="RhinoTableRuntimeContext.BaseTextHeight"/>.
+    /// An authored cell height takes precedence, then <see cref="TextStyleSpec.TextHeight"/>, then
+    /// <see cref="TextStyleSpec.HeightMultiplier"/> applied to <see cref="RhinoTableRuntimeContext.BaseTextHeight"/>.
     /// Nothing is changed when there is no scale, height or font to apply.
     /// </para>
     /// </summary>
@@ -326,7 +318,7 @@ internal class TextCellHandler : ITableCellHandler
 
         // Look up the text style spec of the role in the runtime context.
         var ctx = layout.RuntimeContext;
-        Specifications.TextStyleSpec? ss = null;
+        TextStyleSpec? ss = null;
         ctx.RoleStyleSpecs?.TryGetValue(role, out ss);
 
         // The authored cell height wins over the spec's absolute height, which wins over its multiplier.
