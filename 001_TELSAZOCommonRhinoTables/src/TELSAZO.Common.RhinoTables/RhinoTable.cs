@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Runtime.Intrinsics.X86;
 using static TELSAZO.Common.RhinoTables.Internal.Rendering.TableHelpers;
 
 namespace TELSAZO.Common.RhinoTables;
@@ -40,7 +39,7 @@ public static class RhinoTable
         ).ToList();
 
         // 2) Normalize to origin-relative geometry + collect attrs, then apply your Spec-driven plane placement.
-        return TELSAZO.Common.RhinoTables.Internal.Rendering.RhinoTableRenderer.Render(spec, sanitizedRows, context);
+        return RhinoTableRenderer.Render(spec, sanitizedRows, context);
     }
 }
 internal sealed class RhinoTableBuild
@@ -168,7 +167,7 @@ public sealed class RhinoTableRuntimeContext
     {
         if (doc == null || layerId == null) return null;
         var layer = doc.Layers.FindId(layerId.Value);
-        return layer != null ? layer.Index : (int?)null;
+        return layer != null ? layer.Index : null;
     }
 
     public static int? TryResolveHatchPatternIndex(Rhino.RhinoDoc doc, Guid? patternId)

@@ -6,7 +6,6 @@ using Rhino.Render;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Intrinsics.Arm;
 using System.Text;
 
 namespace TELSAZO.Common.RhinoTables;

@@ -678,7 +678,7 @@ public static class CardTemplate
         public bool? GetBool(string key)
         {
             string v = _get(key);
-            return bool.TryParse(v, out bool result) ? result : (bool?)null;
+            return bool.TryParse(v, out bool result) ? result : null;
         }
     }
 

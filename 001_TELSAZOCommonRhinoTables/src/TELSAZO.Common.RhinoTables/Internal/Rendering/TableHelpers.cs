@@ -35,19 +35,19 @@ internal static class TableHelpers
 			foreach (var cell in row.Cells)
 			{
 				// Image cell and no resolver to process images, render empty text instead
-				if (cell is ImageCell _ && resolver == null)
+				if (cell is ImageCell imageCell && resolver == null)
 				{
                     newRow.Cells.Add(new TextCell
                     {
                         Text = string.Empty,
-                        VerticalAlignment = ((ImageCell)cell).VerticalAlignment,
-                        HorizontalAlignment = ((ImageCell)cell).HorizontalAlignment
+                        VerticalAlignment = imageCell.VerticalAlignment,
+                        HorizontalAlignment = imageCell.HorizontalAlignment
                     });
                     continue;
 				}
 
                 // Also upper-case the table text cells
-                if ((cell as TextCell) is TextCell textCell && forceUpperCase == true)
+                if (cell is TextCell textCell && forceUpperCase == true)
                 {
                     newRow.Cells.Add(new TextCell
                     {
