@@ -24,7 +24,7 @@ public static class RhinoLayerHelper
         const int notFoundIndex = -1; // Value FindByFullPath returns when no layer matches
 
         var existing = table.FindByFullPath(fullPath, notFoundIndex);
-        if (existing != -1)
+        if (existing != notFoundIndex)
         {
             return existing;
         }
