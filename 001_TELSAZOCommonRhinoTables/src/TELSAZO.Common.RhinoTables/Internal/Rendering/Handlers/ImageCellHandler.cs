@@ -72,19 +72,19 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 			if (pxW <= 0 || pxH <= 0)
 				yield break;
 
-			static double s(double v, in Ctx c)
-				=> v * c.s;
+			static double ToModelLength(double v, in TableToModel c)
+				=> v * c.scale;
 
-			static Point3d pw(double x, double y, in Ctx c)
+			static Point3d ToWorldPoint(double x, double y, in TableToModel c)
 				=> c.layout.ToWorld(x, y);
 
 			var scale = layout.EffectiveScale <= 0 ? 1.0 : layout.EffectiveScale;
 			var xAxis = layout.Plane.XAxis;
 			var yAxis = -layout.Plane.YAxis;
 
-			var ctxPW = new Ctx
+			var toModel = new TableToModel
 			{
-				s = scale,
+				scale = scale,
 				layout = layout,
 			};
 
@@ -127,13 +127,13 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 			double wInset = x1 - x0;
 			double hInset = y1 - y0;
 
-			double pfWModel = s(wInset, ctxPW);
-			double pfHModel = s(hInset, ctxPW);
+			double pfWModel = ToModelLength(wInset, toModel);
+			double pfHModel = ToModelLength(hInset, toModel);
 
 			if (pfWModel <= doc.ModelAbsoluteTolerance || pfHModel <= doc.ModelAbsoluteTolerance)
 				yield break;
 
-			var pfPlaneOrigin = pw(x0, y1, ctxPW);
+			var pfPlaneOrigin = ToWorldPoint(x0, y1, toModel);
 			var pfPlaneX = layout.Plane.XAxis;
 			var pfPlaneY = layout.Plane.YAxis;
 			var pfPlane = new Plane(pfPlaneOrigin, pfPlaneX, pfPlaneY);
@@ -164,31 +164,28 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 					double contentW = wModel - inset * 2.0;
 					double contentH = hModel - inset * 2.0;
 
-					double cx = cx0;
-					double cy = cy0;
-
 					// ContentBounds may be asymmetric (label row etc.) while the clip plane is image-aligned;
 					// intersect the framed Brep with a rectangle of size (W−2*inset) x (H−2*inset) about `cx0,cy0`.
 					brep = TrimBrepToBoxRect(
 						pfBrep,
-						pw(cx - contentW * 0.5, cy - contentH * 0.5, ctxPW),
-						pw(cx + contentW * 0.5, cy - contentH * 0.5, ctxPW),
-						pw(cx + contentW * 0.5, cy + contentH * 0.5, ctxPW),
-						pw(cx - contentW * 0.5, cy + contentH * 0.5, ctxPW),
-						pw(cx0, cy0, ctxPW),
-						s(contentW, ctxPW),
-						s(contentH, ctxPW),
+						ToWorldPoint(cx0 - contentW * 0.5, cy0 - contentH * 0.5, toModel),
+						ToWorldPoint(cx0 + contentW * 0.5, cy0 - contentH * 0.5, toModel),
+						ToWorldPoint(cx0 + contentW * 0.5, cy0 + contentH * 0.5, toModel),
+						ToWorldPoint(cx0 - contentW * 0.5, cy0 + contentH * 0.5, toModel),
+						ToWorldPoint(cx0, cy0, toModel),
+						ToModelLength(contentW, toModel),
+						ToModelLength(contentH, toModel),
 						doc.ModelAbsoluteTolerance);
 
 					// From here on the image is the cropped box: frame shapes and the frame border follow it.
-					xMin = cx - wModel * 0.5;
-					xMax = cx + wModel * 0.5;
-					yMin = cy - hModel * 0.5;
-					yMax = cy + hModel * 0.5;
+					xMin = cx0 - wModel * 0.5;
+					xMax = cx0 + wModel * 0.5;
+					yMin = cy0 - hModel * 0.5;
+					yMax = cy0 + hModel * 0.5;
 					fitted = new Size2d { Width = wModel, Height = hModel };
-					pfPlane = new Plane(pw(cx - contentW * 0.5, cy + contentH * 0.5, ctxPW), pfPlaneX, pfPlaneY);
-					pfWModel = s(contentW, ctxPW);
-					pfHModel = s(contentH, ctxPW);
+					pfPlane = new Plane(ToWorldPoint(cx0 - contentW * 0.5, cy0 + contentH * 0.5, toModel), pfPlaneX, pfPlaneY);
+					pfWModel = ToModelLength(contentW, toModel);
+					pfHModel = ToModelLength(contentH, toModel);
 				}
 			}
 
@@ -231,8 +228,8 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 				if (ic.Frame == ImageCell.FrameShape.Circle)
 				{
 
-					Point3d centerPt = pw((xMin + xMax) * 0.5, (yMin + yMax) * 0.5, ctxPW);
-					double radiusModel = s(0.5 * Math.Min(fitted.Width, fitted.Height) - inset, ctxPW);
+					Point3d centerPt = ToWorldPoint((xMin + xMax) * 0.5, (yMin + yMax) * 0.5, toModel);
+					double radiusModel = ToModelLength(0.5 * Math.Min(fitted.Width, fitted.Height) - inset, toModel);
 
 					var framePlane = new Plane(centerPt, xAxis, yAxis);
 					var circle = new Circle(framePlane, radiusModel);
@@ -246,10 +243,10 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 					double y0F = yMin + inset;
 					double y1F = yMax - inset;
 
-					Point3d c0 = pw(x0F, y0F, ctxPW);
-					Point3d c1 = pw(x1F, y0F, ctxPW);
-					Point3d c2 = pw(x1F, y1F, ctxPW);
-					Point3d c3 = pw(x0F, y1F, ctxPW);
+					Point3d c0 = ToWorldPoint(x0F, y0F, toModel);
+					Point3d c1 = ToWorldPoint(x1F, y0F, toModel);
+					Point3d c2 = ToWorldPoint(x1F, y1F, toModel);
+					Point3d c3 = ToWorldPoint(x0F, y1F, toModel);
 
 					var pl = new Polyline(new[] { c0, c1, c2, c3, c0 });
 					frameCurve = pl.ToNurbsCurve();
@@ -267,7 +264,7 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 			double targetArea,
 			double tol)
 		{
-			Func<Brep, double> score = brep =>
+			return brep =>
 			{
 				AreaMassProperties amp = AreaMassProperties.Compute(brep);
 				if (amp == null)
@@ -278,7 +275,6 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 
 				return containsCenter ? areaErr : areaErr + targetArea * 10.0;
 			};
-			return score;
 		}
 
 		private static Brep TrimBrepToBoxRect(
@@ -313,7 +309,7 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 			Point3d expectedCenter,
 			double targetArea)
 		{
-			Func<Brep, double> score = brep =>
+			return brep =>
 			{
 				var bbox = brep.GetBoundingBox(accurate: true);
 				if (!bbox.IsValid)
@@ -328,8 +324,6 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 
 				return centerDist * 1000.0 + areaErr;
 			};
-
-			return score;
 		}
 
 		private static Brep TrimBrepToCircle(
@@ -479,7 +473,7 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 			Point3d p7 = origin + yAxis * (hInset - radius);
 
 			// Corner "pull-in" for cutting the corner (bigger = more cut)
-			double diag = radius * 0.29290000000000005;
+			double diag = radius * (1.0 - 0.7071);
 
 			Point3d s0 = origin + xAxis * (radius - diag) + yAxis * (radius - diag);
 			Point3d s1 = origin + xAxis * (wInset - radius + diag) + yAxis * (radius - diag);
@@ -602,10 +596,8 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 
 		private static Curve BuildInscribedCircle(Plane pfPlane, double w, double h, double eps)
 		{
-			double d = eps;
-
 			// Inscribed circle radius
-			double rInscribed = 0.5 * Math.Min(w, h) - d;
+			double rInscribed = 0.5 * Math.Min(w, h) - eps;
 
 			// Center of the plane-space rectangle
 			var center = pfPlane.Origin +
@@ -619,9 +611,9 @@ namespace TELSAZO.Common.RhinoTables.Internal.Rendering.Handlers
 			return circle.ToNurbsCurve();
 		}
 
-		private struct Ctx
+		private struct TableToModel
 		{
-			public double s;
+			public double scale;
 			public RhinoTableLayout layout;
 		}
 
