@@ -27,19 +27,19 @@ internal sealed class SymbolCellHandler : ITableCellHandler
 
         double localW = symbol.Size.Width;
         double localH = symbol.Size.Height;
-        double symbolW = cb.X.Length;
-        double symbolH = cb.Y.Length;
+        double contentW = cb.X.Length;
+        double contentH = cb.Y.Length;
 
         double localOffsetX = ha switch
         {
-            CellHorizontalAlignment.Center => cb.X.T0 + ((symbolW - localW) * 0.5),
+            CellHorizontalAlignment.Center => cb.X.T0 + ((contentW - localW) * 0.5),
             CellHorizontalAlignment.Right => cb.X.T1 - localW,
             _ => cb.X.T0,
         };
 
         double localOffsetY = va switch
         {
-            CellVerticalAlignment.Middle => cb.Y.T0 + ((symbolH - localH) * 0.5),
+            CellVerticalAlignment.Middle => cb.Y.T0 + ((contentH - localH) * 0.5),
             CellVerticalAlignment.Bottom => cb.Y.T1 - localH,
             _ => cb.Y.T0,
         };
