@@ -130,7 +130,7 @@ namespace TELSAZO.Common.UI.Dialogs
                 Spacing = new Size(0, 16),
                 Rows =
                 {
-                    new TableRow((TableCell)(Control)contentRow),
+                    new TableRow(contentRow),
                     new TableRow(new TableCell(buttonsBar, true)),
                 },
             };
