@@ -82,9 +82,7 @@ namespace TELSAZO.IPC.Client
 
 		// Handle the Data object, which may be a JsonElement due to dynamic JSON deserialization
 		TResponse? deserializedData = default;
-		var dataObj = baseResponse.Data;
-
-		if (dataObj is JsonElement data)
+		if (baseResponse.Data is JsonElement data)
 		{
 			deserializedData = JsonSerializer.Deserialize<TResponse>(data, _jsonOptions);
 		}

@@ -85,15 +85,15 @@ namespace TELSAZO.IPC.Client
             if (string.IsNullOrEmpty(message))
                 return false;
 
-            string lower = message.ToUpperInvariant();
-            return lower.Contains("ACTIVELY REFUSED")
-                || lower.Contains("NO CONNECTION COULD BE MADE")
-                || lower.Contains("CONNECTION REFUSED")
-                || lower.Contains("SOCKETEXCEPTION")
-                || lower.Contains("NO SUCH HOST")
-                || lower.Contains("CLIENT ERROR")
-                || lower.Contains("CONNECT TO")
-                || lower.Contains("UNABLE TO CONNECT");
+            string upper = message.ToUpperInvariant();
+            return upper.Contains("ACTIVELY REFUSED")
+                || upper.Contains("NO CONNECTION COULD BE MADE")
+                || upper.Contains("CONNECTION REFUSED")
+                || upper.Contains("SOCKETEXCEPTION")
+                || upper.Contains("NO SUCH HOST")
+                || upper.Contains("CLIENT ERROR")
+                || upper.Contains("CONNECT TO")
+                || upper.Contains("UNABLE TO CONNECT");
         }
 
         /// <summary>

@@ -107,9 +107,9 @@ namespace TELSAZO.IPC.Client.Lifecycle
         {
             Process? started = null;
 
-            using LockFile l = new LockFile(Path.Combine(Path.GetTempPath(), "telsazo_persistence.lock"));
+            using LockFile serverLock = new LockFile(Path.Combine(Path.GetTempPath(), "telsazo_persistence.lock"));
 
-            if (l.TryAcquire())
+            if (serverLock.TryAcquire())
             {
                 Console.WriteLine("Acquired lock — will check/start server.");
                 if (!IsPersistenceServiceRunning(ip_address, port))
