@@ -11,7 +11,7 @@ public class ProjectSettings
     public const int SingletonId = 1;
 
     public int Id { get; set; } = SingletonId;
-    public int ProjectId { get; set; } = 1;
+    public int ProjectId { get; set; } = Project.SingletonId;
 
     // ----- Workspace paths -----
     public string? TemplatePath         { get; set; }

@@ -10,8 +10,8 @@ public static class ProjectSettingsSeeds
 
     public static ProjectSettings Default() => new()
     {
-        Id = 1,
-        ProjectId = 1,
+        Id = ProjectSettings.SingletonId,
+        ProjectId = Project.SingletonId,
         TemplatePath = null,
         AssetsRelativePath = "project_assets",
         CardTemplateBlockGuid = null,
