@@ -27,7 +27,7 @@ namespace TELSAZO.Common.RhinoTables.Graphics
                     return f(Doc) ?? new ObjectAttributes();
 
                 // Default template factory
-                return Internal.Rendering.PictureFrameAttributesCache.GetTemplate(Doc);
+                return PictureFrameAttributesCache.GetTemplate(Doc);
             };
         }
 

@@ -383,9 +383,9 @@ internal class TextCellHandler : ITableCellHandler
         te.SetOverrideDimStyle(clonedStyle);
     }
 
-    private static TELSAZO.Common.RhinoTables.Graphics.RhinoTableGraphicRole MapTextRole(RhinoTableRuntimeContext.TableTextRole role) => role switch
+    private static RhinoTableGraphicRole MapTextRole(RhinoTableRuntimeContext.TableTextRole role) => role switch
     {
-        _ => TELSAZO.Common.RhinoTables.Graphics.RhinoTableGraphicRole.CellText
+        _ => RhinoTableGraphicRole.CellText
     };
 
     private static RhinoTableRuntimeContext.TableTextRole ResolveTextRole(TextCell cell)
