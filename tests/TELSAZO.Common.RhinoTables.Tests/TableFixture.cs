@@ -6,6 +6,9 @@ using SkiaSharp;
 using TELSAZO.Common.RhinoTables.Graphics;
 using TextRole = TELSAZO.Common.RhinoTables.RhinoTableRuntimeContext.TableTextRole;
 
+// Rhino drives its documents and native geometry from one thread; so do these tests.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TELSAZO.Common.RhinoTables.Tests;
 
 /// <summary>A document of the Rhino stand-in with a text style per role, the caller's image store and asset folder.</summary>
