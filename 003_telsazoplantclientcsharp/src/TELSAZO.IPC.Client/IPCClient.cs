@@ -27,15 +27,15 @@ namespace TELSAZO.IPC.Client
             PropertyNameCaseInsensitive = true
         };
 
-        private readonly string _server_address;
-        private readonly int _server_port;
+        private readonly string _serverAddress;
+        private readonly int _serverPort;
         private readonly int _timeoutMs;
 
 
         public IPCClient(string server_address, int server_port, int timeoutMs = 0)
         {
-            _server_address = server_address;
-            _server_port = server_port;
+            _serverAddress = server_address;
+            _serverPort = server_port;
             _timeoutMs = timeoutMs;
         }
 
@@ -44,7 +44,7 @@ namespace TELSAZO.IPC.Client
         {
             try
             {
-                using var client = new TcpClient(_server_address, _server_port);
+                using var client = new TcpClient(_serverAddress, _serverPort);
 
                 int effectiveTimeout = request?.TimeoutMs > 0 ? request.TimeoutMs : _timeoutMs;
                 if (effectiveTimeout > 0)

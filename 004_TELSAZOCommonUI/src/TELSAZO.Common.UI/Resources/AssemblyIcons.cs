@@ -7,9 +7,9 @@ public static class AssemblyIcons
 {
     private static readonly string EMBEDDED_RESOURCE_BASE_PATH = "TELSAZO.Common.UI.Resources";
 
-    private static Icon LoadAssemblyResourceImageIcon(string resource_name, Size size)
+    private static Icon LoadAssemblyResourceImageIcon(string resourceName, Size size)
     {
-        return Icon.FromResource($"{EMBEDDED_RESOURCE_BASE_PATH}.{resource_name}", Assembly.GetExecutingAssembly());
+        return Icon.FromResource($"{EMBEDDED_RESOURCE_BASE_PATH}.{resourceName}", Assembly.GetExecutingAssembly());
     }
 
     public static Icon CrossLight16x16 => LoadAssemblyResourceImageIcon("cross-light-16.png", new Size(16, 16));
