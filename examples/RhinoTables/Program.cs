@@ -144,7 +144,9 @@ sealed class ImageStore : IImageAssetResolver
     {
         using var bitmap = new SKBitmap(width, height);
         bitmap.Erase(colour);
-        var bytes = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray();
+        using var image = SKImage.FromBitmap(bitmap);
+        using var encoded = image.Encode(SKEncodedImageFormat.Png, 100);
+        var bytes = encoded.ToArray();
         _images[(imageRef.OwnerType, imageRef.OwnerId, imageRef.Role)] = new ImageAssetPayload(Guid.NewGuid(), bytes, "image/png",
             contentHash: Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes)));
     }

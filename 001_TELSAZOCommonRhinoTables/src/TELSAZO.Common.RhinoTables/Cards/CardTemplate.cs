@@ -178,7 +178,7 @@ public static class CardTemplate
     public static CardDefinition ParseFromFile(string path, string blockName, UnitSystem units)
     {
         if (string.IsNullOrWhiteSpace(path)) throw new ArgumentNullException(nameof(path));
-        File3dm file = File3dm.Read(path);
+        using File3dm file = File3dm.Read(path);
         if (file == null)
             throw new System.IO.IOException($"Could not read File3dm from '{path}'.");
         return Parse(file, blockName, units);
@@ -281,7 +281,7 @@ public static class CardTemplate
     public static CardDefinition ParseFromFile(string path, Guid instanceDefinitionId, UnitSystem units)
     {
         if (string.IsNullOrWhiteSpace(path)) throw new ArgumentNullException(nameof(path));
-        File3dm file = File3dm.Read(path);
+        using File3dm file = File3dm.Read(path);
         if (file == null)
             throw new System.IO.IOException($"Could not read File3dm from '{path}'.");
         return Parse(file, instanceDefinitionId, units);
@@ -335,6 +335,7 @@ public static class CardTemplate
         {
             Size = template.Size,
             TemplateName = template.TemplateName,
+            TemplateId = template.TemplateId,
             StaticGeometry = template.StaticGeometry
         };
 

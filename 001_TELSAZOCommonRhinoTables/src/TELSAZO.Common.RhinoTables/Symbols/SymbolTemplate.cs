@@ -84,7 +84,7 @@ namespace TELSAZO.Common.RhinoTables.Symbols
         public static SymbolDefinition ParseFromFile(string path, string blockName, UnitSystem units)
         {
             if (string.IsNullOrWhiteSpace(path)) throw new ArgumentNullException(nameof(path));
-            var file3dm = File3dm.Read(path);
+            using var file3dm = File3dm.Read(path);
             if (file3dm == null) throw new IOException($"Could not read File3dm from '{path}'.");
             return Parse(file3dm, blockName, units);
         }

@@ -67,7 +67,10 @@ internal static class RhinoTableLayoutRenderer
                 result.Geometry.Add(outerRect.ToNurbsCurve());
                 result.Attributes.Add(borderAttributes.Duplicate());
             }
-            catch { }
+            catch (Exception ex)
+            {
+                result.Warnings.Add($"Border render failed: {ex.Message}");
+            }
         }
 
         var underlineAttributes = layout.RuntimeContext.AttributesResolver.Create(RhinoTableGraphicRole.Underline);
@@ -83,7 +86,10 @@ internal static class RhinoTableLayoutRenderer
                 result.Geometry.Add(new LineCurve(ul));
                 result.Attributes.Add(underlineAttributes.Duplicate());
             }
-            catch { }
+            catch (Exception ex)
+            {
+                result.Warnings.Add($"Underline render failed at row {rowIndex}: {ex.Message}");
+            }
         }
 
         try

@@ -159,6 +159,7 @@ internal sealed class CardCellHandler : ITableCellHandler
                                 RhinoTableRuntimeContext.TableTextRole.Data,
                                 pinnedTextHeight);
                     }
+                    textCopy.Justification = pinnedJust;
 
                     ObjectAttributes fallbackAttrs = ResolveVerbatimAttributes(rawItem, doc, tmpl);
 
@@ -321,6 +322,7 @@ internal sealed class CardCellHandler : ITableCellHandler
         // Honour the table-wide uppercase preference so cells embedded inside a
         // card sub-table match the parent table's casing; rows are sanitised in
         // step with the spec.
+        subSpec.ForceUpperCase |= layout.Spec?.ForceUpperCase == true;
         if (subSpec.ForceUpperCase)
         {
             subSpec = subSpec.WithUpperCaseStrings();
