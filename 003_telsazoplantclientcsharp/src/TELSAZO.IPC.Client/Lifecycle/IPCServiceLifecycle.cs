@@ -14,6 +14,7 @@ namespace TELSAZO.IPC.Client.Lifecycle
 
         public static void Increment()
         {
+            using FileStream countLock = LockRefCount();
             int count = 0;
             if (File.Exists(RefCountFile))
             {
@@ -25,6 +26,7 @@ namespace TELSAZO.IPC.Client.Lifecycle
 
         public static bool DecrementAndIsLast()
         {
+            using FileStream countLock = LockRefCount();
             int count = 0;
             if (File.Exists(RefCountFile))
             {
@@ -39,6 +41,22 @@ namespace TELSAZO.IPC.Client.Lifecycle
             }
             
             return count == 0;
+        }
+
+        // Held while the count is read and written, so that clients in other processes wait their turn.
+        private static FileStream LockRefCount()
+        {
+            while (true)
+            {
+                try
+                {
+                    return new FileStream(RefCountFile + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(10);
+                }
+            }
         }
     }
 
