@@ -86,7 +86,7 @@ namespace Eto.Forms
         public RectangleF ClipRectangle { get; }
     }
 
-    public abstract class Control
+    public abstract class Control : IDisposable
     {
         private Size _size = new(-1, -1);
 
@@ -122,6 +122,10 @@ namespace Eto.Forms
         /// <summary>Public in this stand-in so that a drop onto the control can be simulated.</summary>
         public virtual void OnDragEnter(DragEventArgs e) => DragEnter?.Invoke(this, e);
         public virtual void OnDragDrop(DragEventArgs e) => DragDrop?.Invoke(this, e);
+
+        /// <summary>There is no native control to release; a container disposes its children.</summary>
+        public void Dispose() => Dispose(true);
+        protected virtual void Dispose(bool disposing) { }
     }
 
     /// <summary>A control that shows text: it takes the size of its text in its font.</summary>
@@ -166,6 +170,10 @@ namespace Eto.Forms
         public abstract IEnumerable<Control> Controls { get; }
         public IEnumerable<Control> Children
             => Controls.SelectMany(c => c is Container inner ? inner.Children.Prepend(c) : new[] { c });
+        protected override void Dispose(bool disposing)
+        {
+            foreach (var control in Controls) control.Dispose();
+        }
     }
 
     public class Panel : Container

@@ -39,6 +39,7 @@ public class BannerWithOverlay : Panel
     private Color _msgForeground = Colors.White;
 
     private EventHandler<EventArgs>? _licenseTextChanged;
+    private readonly System.ComponentModel.PropertyChangedEventHandler _userChanged;
 
     public BannerWithOverlay(BannerOptions options)
     {
@@ -103,7 +104,7 @@ public class BannerWithOverlay : Panel
         {
             _licenseLink.Command = new Command((_, __) => LinkUtilities.OpenUrl(options.LicenseUrl));
         }
-        AuthContext.CurrentUser.PropertyChanged += (_, e) =>
+        _userChanged = (_, e) =>
         {
             if (e.PropertyName == "Name"
                 || e.PropertyName == "IsAuthenticated")
@@ -111,6 +112,7 @@ public class BannerWithOverlay : Panel
                 Application.Instance.AsyncInvoke(UpdateLicenseLinkText);
             }
         };
+        AuthContext.CurrentUser.PropertyChanged += _userChanged;
         UpdateLicenseLinkText();
 
         // ── overlay layout ────────────────────────────────────────────────────
@@ -243,6 +245,13 @@ public class BannerWithOverlay : Panel
         // SizeChanged may not fire on the initial layout pass, so schedule a
         // reposition after the first paint when actual sizes are known.
         Application.Instance.AsyncInvoke(RepositionOverlayElements);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+            AuthContext.CurrentUser.PropertyChanged -= _userChanged;
+        base.Dispose(disposing);
     }
 
     public event EventHandler<EventArgs> LicenseLinkClicked

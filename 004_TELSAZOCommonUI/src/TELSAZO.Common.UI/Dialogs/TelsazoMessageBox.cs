@@ -90,7 +90,7 @@ namespace TELSAZO.Common.UI.Dialogs
             MessageBoxType type,
             MessageBoxDefaultButton defaultButton = MessageBoxDefaultButton.Default)
         {
-            var dialog = new Dialog<DialogResult>
+            using var dialog = new Dialog<DialogResult>
             {
                 Title = caption ?? DefaultCaptionFor(type, branding),
                 Icon = branding.BrandIcon,
